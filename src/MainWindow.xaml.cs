@@ -57,7 +57,7 @@ namespace Xml2Mr2
 
         /// <summary>
         /// Runs off the UI thread. A fresh converter is made for each file. An exception stops the
-        /// files that remain, and it surfaces at the await.
+        /// files that remain, and it surfaces at the await, where it is shown.
         /// </summary>
         Task AsyncProcess()
         {
@@ -87,20 +87,31 @@ namespace Xml2Mr2
                 return;
             }
 
-            // The button is disabled so no second run starts while inputFiles is being enumerated.
+            // The buttons are disabled so no second run starts and no file is added while
+            // inputFiles is being enumerated.
             Run.IsEnabled = false;
+            SelectFile.IsEnabled = false;
             Run.Content = "実行中";
 
-            await AsyncProcess();
+            try
+            {
+                await AsyncProcess();
 
-            // The selection and folder are cleared only after every file has been converted, so
-            // the next run starts empty.
-            FileList.Items.Clear();
-            SaveFilePath.Text = "";
-            inputFiles.Clear();
-            saveFolder = "";
+                // The selection and folder are cleared only after every file has been converted, so
+                // the next run starts empty.
+                FileList.Items.Clear();
+                SaveFilePath.Text = "";
+                inputFiles.Clear();
+                saveFolder = "";
+            }
+            catch (Exception ex)
+            {
+                // A failed run keeps the selection and the folder, so it can be run again.
+                System.Windows.MessageBox.Show("mr2 ファイルへの変換に失敗しました。" + Environment.NewLine + ex.Message);
+            }
 
             Run.IsEnabled = true;
+            SelectFile.IsEnabled = true;
             Run.Content = "実　行";
         }
     }
