@@ -142,14 +142,14 @@ namespace Xml2Mr2
             string lowerCorner = GetValue(xml.GetElementsByTagName("gml:lowerCorner"));
             string upperCorner = GetValue(xml.GetElementsByTagName("gml:upperCorner"));
 
-            double lowrLatitude = GetLatitude(lowerCorner);
+            double lowerLatitude = GetLatitude(lowerCorner);
             double lowerLongitude = GetLongitude(lowerCorner);
             double upperLatitude = GetLatitude(upperCorner);
             double upperLongitude = GetLongitude(upperCorner);
 
-            double xLength = Math.Round(CalXLength(lowrLatitude, upperLatitude, lowerLongitude, upperLongitude), 2);
+            double xLength = Math.Round(CalXLength(lowerLatitude, upperLatitude, lowerLongitude, upperLongitude), 2);
 
-            double yLength = Math.Round(CalYLength(lowrLatitude, upperLatitude), 2);
+            double yLength = Math.Round(CalYLength(lowerLatitude, upperLatitude), 2);
 
             string tupleListValue = DeleteAllBlankOfString(GetValue(xml.GetElementsByTagName("gml:tupleList")));
             string[] datas = tupleListValue.Split('\n');
